@@ -1,0 +1,46 @@
+using System;
+using System.Collections;
+using System.Xml;
+
+namespace SCLFileGenerator
+{
+    /// <summary>
+    /// Contains Object that locates and retrieves information from XML SCL DOM
+    /// </summary>
+    public class XmlUtils
+    {
+        public XmlUtils()
+        {
+        }
+        /// <summary>
+        /// Tries each entry of elementsToFind in order and returns the first element matched.
+        /// Returns null if sourceElement, elementsToFind or NSManager is null, or if no path
+        /// matches.
+        /// </summary>
+        internal static XmlElement GetElement(ref XmlElement sourceElement, ref string[] elementsToFind, ref XmlNamespaceManager NSManager, ref string sNS)
+        {
+            XmlElement result = null;
+            IEnumerator enumerator = null;
+            string path = null;
+            if ((sourceElement != null) && (elementsToFind != null) && (NSManager != null))
+            {
+                enumerator = elementsToFind.GetEnumerator();
+                enumerator.Reset();
+                while (enumerator.MoveNext())
+                {
+                    // sNS is prefixed to each path as given, so it must include any separator the
+                    // XPath needs.
+                    path = sNS + (string)enumerator.Current;
+                    // The cast assumes every path selects an element, not an attribute or text
+                    // node.
+                    result = (XmlElement)sourceElement.SelectSingleNode(path, NSManager);
+
+                    if (result != null)
+                        break;
+                }
+            }
+            return result;
+        }
+
+    }
+}
