@@ -93,6 +93,7 @@ namespace ConPackManager
 				{
 					subKeys.AddRange(rkPack.GetSubKeyNames());
 				}
+				subKeys.Sort();
 
 				// Add remote info to the version key
 				foreach(string tmp in subKeys)
@@ -145,8 +146,8 @@ namespace ConPackManager
 
 					if(subKeys.Count > 0)
 					{
-						// Uses the last subkey name returned by the registry as the version whose
-						// ProductName labels the package node.
+						// Uses the last (newest) version name as the version whose ProductName
+						// labels the package node.
 						verNum	= subKeys[subKeys.Count - 1].ToString();
 
 						// Remove remote info from the end
