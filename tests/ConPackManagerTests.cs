@@ -85,7 +85,7 @@ namespace Tests
             using (var form = new ConPackManager.ConPackManager("COM_610"))
             {
                 var tree = (TreeView)Get(form, "treeView");
-                Assert.Equal(1, tree.Nodes.Count);
+                Assert.Single(tree.Nodes);
                 Assert.Equal("COM_610", tree.Nodes[0].Tag);
                 Assert.Equal(3, tree.Nodes[0].Nodes.Count);
             }

@@ -76,7 +76,7 @@ namespace SCLFileGenerator
 
       //PPR_SCADA_PAGE_MAP SCADA#0052: MandatoryPath modification
       char[] arrchDelimiter;
-      string sDelimiter = "\\";
+      string sDelimiter = "\\/";
       string[] arrstrDelimitedString = null;
       string strLastToken = null;
       string strMandatoryPath = null, strRootPath = "";
