@@ -89,7 +89,7 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI.REF
 					//////////////////////////////////
 					// get path of AR.EXE
 					/////////////////////////////////
-					string[] subPath = Path.GetDirectoryName(this.GetType().Assembly.Location).Split(@"\".ToCharArray());
+					string[] subPath = Path.GetDirectoryName(this.GetType().Assembly.Location).Split(@"\/".ToCharArray());
 					string arPath = "";
 					// Drops the last two folders of the assembly folder, so "X\Y\A\B" gives "X\Y".
 					// The archiver is expected in a "FI IED Common" folder two levels above this
