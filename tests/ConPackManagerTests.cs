@@ -62,6 +62,7 @@ namespace Tests
         {
             ResetChoices();
             Registry.LocalMachine.CreateSubKey(Products + @"PCM600\Connectivity Packages\retired_pack");
+            UsedPack("PCM600", "rex521").SetValue("Version", "9.9");
 
             using (var form = new ConPackManager.ConPackManager())
             {
@@ -75,6 +76,7 @@ namespace Tests
                 Assert.Null(Ticked(Pack(tree, "COM_610", "ref541_3_5")));
             }
             Assert.Null(UsedPack("PCM600", "retired_pack"));
+            Assert.Null(UsedPack("PCM600", "rex521").GetValue("Version"));
             Assert.NotNull(UsedPack("COM_610", "rex521"));
         }
 
@@ -174,6 +176,20 @@ namespace Tests
                 tree.SelectedNode = tree.Nodes[0];
                 Call(form, "treeView_AfterSelect", tree, new TreeViewEventArgs(tree.SelectedNode));
                 Assert.Equal("", ((Label)Get(form, "supportedLabel")).Text);
+            }
+        }
+    
+        [Fact]
+        public void C10_ExpandAllAndCollapseAll()
+        {
+            using (var form = new ConPackManager.ConPackManager())
+            {
+                var tree = (TreeView)Get(form, "treeView");
+                TreeNode pack = Pack(tree, "PCM600", "rex521");
+                Call(form, "expandMenuItem_Click", null, System.EventArgs.Empty);
+                Assert.True(pack.IsExpanded && pack.Parent.IsExpanded);
+                Call(form, "collapseMenuItem_Click", null, System.EventArgs.Empty);
+                Assert.False(pack.IsExpanded || pack.Parent.IsExpanded);
             }
         }
     }

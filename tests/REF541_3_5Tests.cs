@@ -42,6 +42,15 @@ namespace Tests
         }
 
         [Fact]
+        public void P1_DescribesItselfWithResourcesAndIcon()
+        {
+            Assert.Equal("Feeder terminal REF541, REF543 or REF545", type.Description);
+            Assert.Equal("Hardware", type.Group);
+            Assert.Equal("Hardware", type.GetProperties(ied)["IEDType"].Category);
+            Assert.Equal(16, type.Icon.Width);
+        }
+
+        [Fact]
         public void P2_CreatedObjectIsCaptionedWithTypeAndRevision()
         {
             Assert.Equal("REF543 revision H", ied.Caption);

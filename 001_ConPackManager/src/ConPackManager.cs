@@ -1135,7 +1135,7 @@ namespace ConPackManager
                 try
                 {
                     dirCP=rkConPacksDirKey.OpenSubKey(this.treeView.SelectedNode.Parent.Tag.ToString(),false);
-                    product=dirCP.OpenSubKey(this.treeView.SelectedNode.Text,false);
+                    product=dirCP.OpenSubKey(this.treeView.SelectedNode.Text.Replace(" [Remote]",""),false);
                     fileName=product.GetValue("ManualLocation","").ToString();
                 }
                 catch (Exception e2)
