@@ -952,7 +952,9 @@ namespace ConPackManager
                     treeView.Nodes.AddRange(toolGUI);
                 if (treeView.Nodes.Count == 0)
                 {
-                    this.Close();
+                    // During construction the form is not shown yet: initFailed closes it on activation.
+                    if (this.IsHandleCreated)
+                        this.Close();
                     this.initFailed=true;
                 }
             }
