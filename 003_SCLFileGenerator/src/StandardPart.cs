@@ -22,6 +22,7 @@ namespace SCLFileGenerator
     private static readonly string[] DATASET_ORDER = { "Text", "Private", "FCDA" };
     private static readonly string[] TEMPLATES_ORDER = { "LNodeType", "DOType", "DAType", "EnumType" };
 
+    private static readonly string[] NAME_KEYS = { "name" };
     private static readonly string[] LN_KEYS = { "prefix", "lnClass", "inst" };
     private static readonly string[] FCDA_KEYS = { "ldInst", "prefix", "lnClass", "lnInst", "doName", "daName", "fc" };
 
@@ -58,9 +59,8 @@ namespace SCLFileGenerator
       if (aTargetSCL.DocumentElement == null)
       {
         aTargetSCL.AppendChild(aTargetSCL.ImportNode(aSourceSCL.DocumentElement, true));
-        SetTargetNamespaceManager(ref aTargetSCL);
-        foreach (XmlElement eLN in aTargetSCL.SelectNodes(TargetPath("SCL", "IED", "AccessPoint", "Server", "LDevice", "LN"), m_TargetNamespaceManager))
-          AddMissingChildren(eLN, ndsLNDOIs, new string[] { "name" }, LN_ORDER);
+        foreach (XmlElement eLDevice in SelectTargetNodes(ref aTargetSCL, ndsLNDOIs != null, "SCL", "IED", "AccessPoint", "Server", "LDevice"))
+          AddLNDOIs(eLDevice, ndsLNDOIs);
         return;
       }
 
@@ -79,9 +79,7 @@ namespace SCLFileGenerator
           if (eLDevice == null)
           {
             eLDevice = (XmlElement)InsertInOrder(eServer, aTargetSCL.ImportNode(eSourceLDevice, true), SERVER_ORDER);
-            foreach (XmlNode nLN in eLDevice.ChildNodes)
-              if (nLN.LocalName == "LN")
-                AddMissingChildren((XmlElement)nLN, ndsLNDOIs, new string[] { "name" }, LN_ORDER);
+            AddLNDOIs(eLDevice, ndsLNDOIs);
           }
           else
           {
@@ -91,7 +89,7 @@ namespace SCLFileGenerator
                 continue;
               XmlElement eLN = AddMissing(eLDevice, (XmlElement)nSourceLN, LN_KEYS, LDEVICE_ORDER);
               if (eLN != null)
-                AddMissingChildren(eLN, ndsLNDOIs, new string[] { "name" }, LN_ORDER);
+                AddMissingChildren(eLN, ndsLNDOIs, NAME_KEYS, LN_ORDER);
             }
           }
         }
@@ -155,7 +153,7 @@ namespace SCLFileGenerator
     public void SetLLN0DOIs(ref XmlDocument dSCLDocument, ref XmlNodeList ndsDOIs)
     {
       foreach (XmlElement eLN0 in SelectTargetNodes(ref dSCLDocument, ndsDOIs != null, "SCL", "IED", "AccessPoint", "Server", "LDevice", "LN0"))
-        AddMissingChildren(eLN0, ndsDOIs, new string[] { "name" }, LN_ORDER);
+        AddMissingChildren(eLN0, ndsDOIs, NAME_KEYS, LN_ORDER);
     }//public void SetLLN0DOIs
 
     /// <summary>
@@ -165,7 +163,7 @@ namespace SCLFileGenerator
     {
       foreach (XmlElement eLNodeType in SelectTargetNodes(ref dSCLDocument, ndsDOs != null, "SCL", "DataTypeTemplates", "LNodeType"))
         if ((eLNodeType.GetAttribute("lnClass") == "LLN0") == bLLN0)
-          AddMissingChildren(eLNodeType, ndsDOs, new string[] { "name" }, LNODETYPE_ORDER);
+          AddMissingChildren(eLNodeType, ndsDOs, NAME_KEYS, LNODETYPE_ORDER);
     }//public void SetLNDOs
 
     public void SetLLN0FCDAs(ref XmlDocument dSCLDocument, ref XmlNodeList ndsFCDAs)
@@ -256,6 +254,16 @@ namespace SCLFileGenerator
       if (FindChild(parent, item, keys) != null)
         return null;
       return (XmlElement)InsertInOrder(parent, parent.OwnerDocument.ImportNode(item, true), order);
+    }
+
+    /// <summary>
+    /// Gives each LN (not LN0) of the logical device the DOIs that it lacks.
+    /// </summary>
+    private static void AddLNDOIs(XmlElement eLDevice, XmlNodeList ndsLNDOIs)
+    {
+      foreach (XmlNode nLN in eLDevice.ChildNodes)
+        if (nLN.LocalName == "LN")
+          AddMissingChildren((XmlElement)nLN, ndsLNDOIs, NAME_KEYS, LN_ORDER);
     }
 
     private static void AddMissingChildren(XmlElement parent, XmlNodeList items, string[] keys, string[] order)
