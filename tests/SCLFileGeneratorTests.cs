@@ -52,6 +52,36 @@ namespace Tests
         }
 
         [Fact]
+        public void LaterSourceAddsWhatTheDocumentLacks()
+        {
+            string later = Path.Combine(Path.GetTempPath(), "LATER_A.xml");
+            File.WriteAllText(later, @"<SCL xmlns='http://www.iec.ch/61850/2003/SCL'>
+  <Communication><SubNetwork name='S1'><ConnectedAP iedName='TEMPLATE' apName='AP2' /></SubNetwork></Communication>
+  <IED name='OTHER'><Services />
+    <AccessPoint name='AP1'><Server><Authentication />
+      <LDevice inst='LD0'><LN0 lnClass='LLN0' inst='' lnType='LLN0_T'>
+        <DataSet name='Meas'><FCDA ldInst='LD0' lnClass='LLN0' doName='Health' fc='ST' /></DataSet>
+        <DOI name='Health' />
+      </LN0></LDevice>
+    </Server></AccessPoint>
+    <AccessPoint name='AP2'><Server><LDevice inst='LD9' /></Server></AccessPoint>
+  </IED>
+  <DataTypeTemplates><DOType id='Same' cdc='ENS' /><EnumType id='Same' /></DataTypeTemplates>
+</SCL>");
+            XmlDocument doc = Create(new SCLFileGenerator.SCLFileGenerator(), Noc3, later, Cub1);
+
+            const string LN0 = "/s:SCL/s:IED/s:AccessPoint[@name='AP1']/s:Server/s:LDevice[@inst='LD0']/s:LN0/";
+            Assert.Equal(1, Count(doc, LN0 + "s:DataSet[@name='Meas']/s:FCDA[@doName='Health']"));
+            Assert.Equal(1, Count(doc, LN0 + "s:DataSet[@name='StatUrg']/following-sibling::s:ReportControl[@name='urcbStatUrg']"));
+            Assert.Equal(1, Count(doc, LN0 + "s:DOI[@name='Health']/following-sibling::s:DOI[@name='NamPlt']"));
+            Assert.Equal(1, Count(doc, "/s:SCL/s:IED[@name='IED7']/s:Services/following-sibling::s:AccessPoint[@name='AP2']/s:Server/s:LDevice[@inst='LD9']"));
+            Assert.Equal(1, Count(doc, "/s:SCL/s:IED/s:AccessPoint[@name='AP1']/s:Server/s:Authentication"));
+            Assert.Equal(0, Count(doc, "//s:LDevice[@inst='LD9']/ancestor::s:AccessPoint[@name='AP1']"));
+            Assert.Equal(1, Count(doc, "/s:SCL/s:Header/following-sibling::s:Communication//s:ConnectedAP[@iedName='IED7']"));
+            Assert.Equal(1, Count(doc, "/s:SCL/s:DataTypeTemplates/s:DOType[@id='Same']/following-sibling::s:EnumType[@id='Same']"));
+        }
+
+        [Fact]
         public void SourceThatFailsToLoadThrowsWithItsPath()
         {
             string missing = Path.Combine(Blocks, "MISSING_A.xml");

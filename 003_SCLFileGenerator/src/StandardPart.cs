@@ -13,18 +13,18 @@ namespace SCLFileGenerator
 
     private const string XSI_NS = "http://www.w3.org/2001/XMLSchema-instance";
 
-    // Child order of the elements that this part adds to, as the SCL schema puts them.
-    private static readonly string[] SCL_ORDER = { "Text", "Private", "Header", "Substation", "Communication", "IED", "DataTypeTemplates" };
-    private static readonly string[] SERVER_ORDER = { "Text", "Private", "Authentication", "LDevice", "Association" };
-    private static readonly string[] LDEVICE_ORDER = { "Text", "Private", "LN0", "LN", "AccessControl" };
-    private static readonly string[] LN_ORDER = { "Text", "Private", "DataSet", "ReportControl", "LogControl", "DOI", "Inputs", "Log", "GSEControl", "SampledValueControl", "SettingControl", "SCLControl" };
-    private static readonly string[] LNODETYPE_ORDER = { "Text", "Private", "DO" };
-    private static readonly string[] DATASET_ORDER = { "Text", "Private", "FCDA" };
-    private static readonly string[] TEMPLATES_ORDER = { "LNodeType", "DOType", "DAType", "EnumType" };
+    // The SCL elements in an order that keeps the schema's order among the children of each
+    // parent; an added element goes after the last sibling that comes before it or shares its name.
+    private static readonly string[] SCL_ORDER = { "Text", "Private", "Header", "History", "Hitem", "Substation",
+      "Communication", "SubNetwork", "BitRate", "ConnectedAP", "Address", "P", "GSE", "SMV", "MinTime", "MaxTime", "PhysConn",
+      "IED", "Server", "Authentication", "LDevice", "LN0", "LN", "AccessControl", "Association", "ServerAt", "Services",
+      "AccessPoint", "DataSet", "FCDA", "FCCB", "ReportControl", "LogControl", "TrgOps", "OptFields", "RptEnabled", "ClientLN",
+      "DOI", "SDI", "DAI", "Inputs", "ExtRef", "Log", "GSEControl", "SampledValueControl", "IEDName", "SmvOpts",
+      "SettingControl", "SCLControl", "DataTypeTemplates", "LNodeType", "DO", "DOType", "SDO", "DA", "DAType", "BDA", "Val",
+      "ProtNs", "EnumType", "EnumVal" };
 
     private static readonly string[] NAME_KEYS = { "name" };
-    private static readonly string[] LN_KEYS = { "prefix", "lnClass", "inst" };
-    private static readonly string[] FCDA_KEYS = { "ldInst", "prefix", "lnClass", "lnInst", "doName", "daName", "fc" };
+    private static readonly string[] ID_KEYS = { "id" };
 
     #endregion
 
@@ -38,7 +38,7 @@ namespace SCLFileGenerator
     /// <summary>
     /// Forgets the namespaces of an earlier CreateSCLFile call.
     /// </summary>
-    public void Reset()
+    internal void Reset()
     {
       m_SourceNamespaceManager = null;
       m_TargetNamespaceManager = null;
@@ -46,68 +46,33 @@ namespace SCLFileGenerator
       m_sTargetNSPrefix = "";
       m_sSourceNameSpaceURI = "";
       m_sTargetNameSpaceURI = "";
-    }//public void Reset
+    }//internal void Reset
 
     /// <summary>
-    /// The first source becomes the document; each later one is merged into it.
+    /// The first source becomes the document; each later one adds, at each level, the elements that
+    /// the document lacks. Each LN then gets the mandatory LN DOIs that it lacks.
     /// </summary>
-    public void AddStandardPart(ref XmlDocument aTargetSCL, ref XmlDocument aSourceSCL, ref XmlNodeList ndsLNDOIs)
+    internal void AddStandardPart(ref XmlDocument aTargetSCL, ref XmlDocument aSourceSCL, ref XmlNodeList ndsLNDOIs)
     {
       if (aTargetSCL == null || aSourceSCL == null || aSourceSCL.DocumentElement == null)
         return;
 
       if (aTargetSCL.DocumentElement == null)
-      {
         aTargetSCL.AppendChild(aTargetSCL.ImportNode(aSourceSCL.DocumentElement, true));
-        foreach (XmlElement eLDevice in SelectTargetNodes(ref aTargetSCL, ndsLNDOIs != null, "SCL", "IED", "AccessPoint", "Server", "LDevice"))
-          AddLNDOIs(eLDevice, ndsLNDOIs);
-        return;
-      }
+      else
+        MergeChildren(aTargetSCL.DocumentElement, aSourceSCL.DocumentElement);
 
-      SetTargetNamespaceManager(ref aTargetSCL);
-      m_sSourceNSPrefix = "";
-      SetNamespaceManager(ref aSourceSCL, 1);
-      string p = m_sSourceNSPrefix;
+      foreach (XmlElement eLDevice in SelectTargetNodes(ref aTargetSCL, ndsLNDOIs != null, "SCL", "IED", "AccessPoint", "Server", "LDevice"))
+        foreach (XmlNode nLN in eLDevice.ChildNodes)
+          if (nLN.LocalName == "LN")
+            AddMissingChildren((XmlElement)nLN, ndsLNDOIs);
+    }//internal void AddStandardPart
 
-      //Merges the logical devices into the target's Server
-      XmlElement eServer = (XmlElement)aTargetSCL.SelectSingleNode(TargetPath("SCL", "IED", "AccessPoint", "Server"), m_TargetNamespaceManager);
-      if (eServer != null)
-      {
-        foreach (XmlElement eSourceLDevice in aSourceSCL.SelectNodes("/" + p + "SCL/" + p + "IED/" + p + "AccessPoint/" + p + "Server/" + p + "LDevice", m_SourceNamespaceManager))
-        {
-          XmlElement eLDevice = FindChild(eServer, eSourceLDevice, new string[] { "inst" });
-          if (eLDevice == null)
-          {
-            eLDevice = (XmlElement)InsertInOrder(eServer, aTargetSCL.ImportNode(eSourceLDevice, true), SERVER_ORDER);
-            AddLNDOIs(eLDevice, ndsLNDOIs);
-          }
-          else
-          {
-            foreach (XmlNode nSourceLN in eSourceLDevice.ChildNodes)
-            {
-              if (nSourceLN.LocalName != "LN")
-                continue;
-              XmlElement eLN = AddMissing(eLDevice, (XmlElement)nSourceLN, LN_KEYS, LDEVICE_ORDER);
-              if (eLN != null)
-                AddMissingChildren(eLN, ndsLNDOIs, NAME_KEYS, LN_ORDER);
-            }
-          }
-        }
-      }
-
-      //Adds the data type templates that the target lacks
-      XmlElement eSourceTemplates = (XmlElement)aSourceSCL.SelectSingleNode("/" + p + "SCL/" + p + "DataTypeTemplates", m_SourceNamespaceManager);
-      if (eSourceTemplates != null)
-      {
-        XmlElement eTemplates = (XmlElement)aTargetSCL.SelectSingleNode(TargetPath("SCL", "DataTypeTemplates"), m_TargetNamespaceManager);
-        if (eTemplates == null)
-          InsertInOrder(aTargetSCL.DocumentElement, aTargetSCL.ImportNode(eSourceTemplates, true), SCL_ORDER);
-        else
-          AddTypes(eTemplates, eSourceTemplates.ChildNodes);
-      }
-    }//public void AddStandardPart
-
-    public void SetHeaderAndIEDAttribute(ref XmlDocument dSCLDocument, string sHeaderId, string sIEDName, string sIEDType, string sIEDConfigVersion)
+    /// <summary>
+    /// Sets the header's id and tool and the IED's name, type and configuration version; the IED's
+    /// new name is carried into the connected access points of its old one.
+    /// </summary>
+    internal void SetHeaderAndIEDAttribute(ref XmlDocument dSCLDocument, string sHeaderId, string sIEDName, string sIEDType, string sIEDConfigVersion)
     {
       if (dSCLDocument == null || dSCLDocument.DocumentElement == null)
         return;
@@ -124,16 +89,20 @@ namespace SCLFileGenerator
       XmlElement eIED = (XmlElement)dSCLDocument.SelectSingleNode(TargetPath("SCL", "IED"), m_TargetNamespaceManager);
       if (eIED != null)
       {
+        string sOldIEDName = eIED.GetAttribute("name");
+        foreach (XmlElement eConnectedAP in SelectTargetNodes(ref dSCLDocument, true, "SCL", "Communication", "SubNetwork", "ConnectedAP"))
+          if (eConnectedAP.GetAttribute("iedName") == sOldIEDName)
+            SetAttributeIfGiven(eConnectedAP, "iedName", sIEDName);
         SetAttributeIfGiven(eIED, "name", sIEDName);
         SetAttributeIfGiven(eIED, "type", sIEDType);
         SetAttributeIfGiven(eIED, "configVersion", sIEDConfigVersion);
       }
-    }//public void SetHeaderAndIEDAttribute
+    }//internal void SetHeaderAndIEDAttribute
 
     /// <summary>
     /// Declares xsi on the root and points the SCL namespace at SCL.xsd in sSchemaLocation.
     /// </summary>
-    public void SetValidationAttributes(ref XmlDocument dSCLDocument, string sSchemaLocation)
+    internal void SetValidationAttributes(ref XmlDocument dSCLDocument, string sSchemaLocation)
     {
       if (dSCLDocument == null || dSCLDocument.DocumentElement == null)
         return;
@@ -148,49 +117,49 @@ namespace SCLFileGenerator
         eRoot.SetAttributeNode(aSchemaLocation);
       }
       aSchemaLocation.Value = eRoot.NamespaceURI + " " + sSchemaLocation + "SCL.xsd";
-    }//public void SetValidationAttributes
+    }//internal void SetValidationAttributes
 
-    public void SetLLN0DOIs(ref XmlDocument dSCLDocument, ref XmlNodeList ndsDOIs)
+    internal void SetLLN0DOIs(ref XmlDocument dSCLDocument, ref XmlNodeList ndsDOIs)
     {
       foreach (XmlElement eLN0 in SelectTargetNodes(ref dSCLDocument, ndsDOIs != null, "SCL", "IED", "AccessPoint", "Server", "LDevice", "LN0"))
-        AddMissingChildren(eLN0, ndsDOIs, NAME_KEYS, LN_ORDER);
-    }//public void SetLLN0DOIs
+        AddMissingChildren(eLN0, ndsDOIs);
+    }//internal void SetLLN0DOIs
 
     /// <summary>
     /// Adds the DOs to each LNodeType of class LLN0 (bLLN0) or of any other class (!bLLN0).
     /// </summary>
-    public void SetLNDOs(ref XmlDocument dSCLDocument, ref XmlNodeList ndsDOs, bool bLLN0)
+    internal void SetLNDOs(ref XmlDocument dSCLDocument, ref XmlNodeList ndsDOs, bool bLLN0)
     {
       foreach (XmlElement eLNodeType in SelectTargetNodes(ref dSCLDocument, ndsDOs != null, "SCL", "DataTypeTemplates", "LNodeType"))
         if ((eLNodeType.GetAttribute("lnClass") == "LLN0") == bLLN0)
-          AddMissingChildren(eLNodeType, ndsDOs, NAME_KEYS, LNODETYPE_ORDER);
-    }//public void SetLNDOs
+          AddMissingChildren(eLNodeType, ndsDOs);
+    }//internal void SetLNDOs
 
-    public void SetLLN0FCDAs(ref XmlDocument dSCLDocument, ref XmlNodeList ndsFCDAs)
+    internal void SetLLN0FCDAs(ref XmlDocument dSCLDocument, ref XmlNodeList ndsFCDAs)
     {
       foreach (XmlElement eDataSet in SelectTargetNodes(ref dSCLDocument, ndsFCDAs != null, "SCL", "IED", "AccessPoint", "Server", "LDevice", "LN0", "DataSet"))
         if (eDataSet.GetAttribute("name") == "StatUrg")
-          AddMissingChildren(eDataSet, ndsFCDAs, FCDA_KEYS, DATASET_ORDER);
-    }//public void SetLLN0FCDAs
+          AddMissingChildren(eDataSet, ndsFCDAs);
+    }//internal void SetLLN0FCDAs
 
-    public void SetDOTypesAndEnumTypes(ref XmlDocument dSCLDocument, ref XmlNodeList ndsTypes)
+    internal void SetDOTypesAndEnumTypes(ref XmlDocument dSCLDocument, ref XmlNodeList ndsTypes)
     {
       foreach (XmlElement eTemplates in SelectTargetNodes(ref dSCLDocument, ndsTypes != null, "SCL", "DataTypeTemplates"))
-        AddTypes(eTemplates, ndsTypes);
-    }//public void SetDOTypesAndEnumTypes
+        AddMissingChildren(eTemplates, ndsTypes);
+    }//internal void SetDOTypesAndEnumTypes
 
     /// <summary>
     /// Adds the report control of each LN0 data set named in the table, unless the LN0 has one.
     /// </summary>
-    public void SetReportControls(ref XmlDocument dSCLDocument, ref Hashtable reportControlDic)
+    internal void SetReportControls(ref XmlDocument dSCLDocument, ref Hashtable reportControlDic)
     {
       foreach (XmlElement eDataSet in SelectTargetNodes(ref dSCLDocument, reportControlDic != null, "SCL", "IED", "AccessPoint", "Server", "LDevice", "LN0", "DataSet"))
       {
         XmlElement eReportControl = (XmlElement)reportControlDic[eDataSet.GetAttribute("name")];
-        if (eReportControl != null)
-          AddMissing((XmlElement)eDataSet.ParentNode, eReportControl, new string[] { "datSet" }, LN_ORDER);
+        if (eReportControl != null && FindChild((XmlElement)eDataSet.ParentNode, eReportControl, new string[] { "datSet" }) == null)
+          InsertInOrder((XmlElement)eDataSet.ParentNode, dSCLDocument.ImportNode(eReportControl, true));
       }
-    }//public void SetReportControls
+    }//internal void SetReportControls
 
     #endregion
 
@@ -200,119 +169,121 @@ namespace SCLFileGenerator
     {
       m_sTargetNSPrefix = "";
       SetNamespaceManager(ref aDocument, 2);
-    }
+    }//private void SetTargetNamespaceManager
 
-    private string TargetPath(params string[] steps)
+    private string TargetPath(params string[] arrSteps)
     {
-      return "/" + m_sTargetNSPrefix + String.Join("/" + m_sTargetNSPrefix, steps);
-    }
+      return "/" + m_sTargetNSPrefix + String.Join("/" + m_sTargetNSPrefix, arrSteps);
+    }//private string TargetPath
 
     /// <summary>
     /// The target elements at the path, none when there is nothing to add or no document root.
     /// </summary>
-    private XmlNode[] SelectTargetNodes(ref XmlDocument dSCLDocument, bool bHasItems, params string[] steps)
+    private XmlNode[] SelectTargetNodes(ref XmlDocument dSCLDocument, bool bHasItems, params string[] arrSteps)
     {
       if (!bHasItems || dSCLDocument == null || dSCLDocument.DocumentElement == null)
         return new XmlNode[0];
 
       SetTargetNamespaceManager(ref dSCLDocument);
-      ArrayList nodes = new ArrayList();
-      foreach (XmlNode node in dSCLDocument.SelectNodes(TargetPath(steps), m_TargetNamespaceManager))
-        nodes.Add(node);
-      return (XmlNode[])nodes.ToArray(typeof(XmlNode));
-    }
+      ArrayList alNodes = new ArrayList();
+      foreach (XmlNode nNode in dSCLDocument.SelectNodes(TargetPath(arrSteps), m_TargetNamespaceManager))
+        alNodes.Add(nNode);
+      return (XmlNode[])alNodes.ToArray(typeof(XmlNode));
+    }//private XmlNode[] SelectTargetNodes
 
-    private static void SetAttributeIfGiven(XmlElement element, string sName, string sValue)
+    private static void SetAttributeIfGiven(XmlElement eElement, string sName, string sValue)
     {
       if (sValue != null && sValue != "")
-        element.SetAttribute(sName, sValue);
-    }
+        eElement.SetAttribute(sName, sValue);
+    }//private static void SetAttributeIfGiven
 
     /// <summary>
-    /// The first child of parent with the local name of like and the same key attributes.
+    /// The attributes that, with its element name, tell an element from its siblings.
     /// </summary>
-    private static XmlElement FindChild(XmlElement parent, XmlElement like, string[] keys)
+    private static string[] GetKeys(XmlElement eElement)
     {
-      foreach (XmlNode child in parent.ChildNodes)
+      switch (eElement.LocalName)
       {
-        if (child.NodeType != XmlNodeType.Element || child.LocalName != like.LocalName)
+        case "IED": return new string[0]; //the sources describe parts of one IED, whatever their names
+        case "LDevice": return new string[] { "inst" };
+        case "LN": return new string[] { "prefix", "lnClass", "inst" };
+        case "FCDA": return new string[] { "ldInst", "prefix", "lnClass", "lnInst", "doName", "daName", "fc" };
+        case "ClientLN": return new string[] { "iedName", "ldInst", "prefix", "lnClass", "lnInst" };
+        case "ExtRef": return new string[] { "iedName", "ldInst", "prefix", "lnClass", "lnInst", "doName", "daName", "intAddr" };
+        case "ConnectedAP": return new string[] { "iedName", "apName" };
+        case "GSE": case "SMV": return new string[] { "ldInst", "cbName" };
+        case "DAI": case "SDI": return new string[] { "name", "ix" };
+        case "Val": return new string[] { "sGroup" };
+        case "Private": return new string[] { "type" };
+        case "EnumVal": return new string[] { "ord" };
+        case "LNodeType": case "DOType": case "DAType": case "EnumType": return ID_KEYS;
+        default: return NAME_KEYS;
+      }
+    }//private static string[] GetKeys
+
+    /// <summary>
+    /// The first child of eParent with the local name of eLike and the same key attributes.
+    /// </summary>
+    private static XmlElement FindChild(XmlElement eParent, XmlElement eLike, string[] arrKeys)
+    {
+      foreach (XmlNode nChild in eParent.ChildNodes)
+      {
+        if (nChild.NodeType != XmlNodeType.Element || nChild.LocalName != eLike.LocalName)
           continue;
         bool bSame = true;
-        foreach (string key in keys)
-          bSame = bSame && ((XmlElement)child).GetAttribute(key) == like.GetAttribute(key);
+        foreach (string sKey in arrKeys)
+          bSame = bSame && ((XmlElement)nChild).GetAttribute(sKey) == eLike.GetAttribute(sKey);
         if (bSame)
-          return (XmlElement)child;
+          return (XmlElement)nChild;
       }
       return null;
-    }
+    }//private static XmlElement FindChild
 
     /// <summary>
-    /// Adds a copy of item to parent when parent has no child like it; returns the copy, or null.
+    /// Adds a copy of each child of eSource that eTarget lacks, matched by element name and key
+    /// attributes, and merges each child that it has the same way.
     /// </summary>
-    private static XmlElement AddMissing(XmlElement parent, XmlElement item, string[] keys, string[] order)
+    private static void MergeChildren(XmlElement eTarget, XmlElement eSource)
     {
-      if (FindChild(parent, item, keys) != null)
-        return null;
-      return (XmlElement)InsertInOrder(parent, parent.OwnerDocument.ImportNode(item, true), order);
-    }
-
-    /// <summary>
-    /// Gives each LN (not LN0) of the logical device the DOIs that it lacks.
-    /// </summary>
-    private static void AddLNDOIs(XmlElement eLDevice, XmlNodeList ndsLNDOIs)
-    {
-      foreach (XmlNode nLN in eLDevice.ChildNodes)
-        if (nLN.LocalName == "LN")
-          AddMissingChildren((XmlElement)nLN, ndsLNDOIs, NAME_KEYS, LN_ORDER);
-    }
-
-    private static void AddMissingChildren(XmlElement parent, XmlNodeList items, string[] keys, string[] order)
-    {
-      if (items == null)
-        return;
-      foreach (XmlNode item in items)
-        if (item.NodeType == XmlNodeType.Element)
-          AddMissing(parent, (XmlElement)item, keys, order);
-    }
-
-    /// <summary>
-    /// Adds each DOType, DAType and EnumType (and LNodeType) whose id the templates lack, in the
-    /// schema's order.
-    /// </summary>
-    private static void AddTypes(XmlElement eTemplates, XmlNodeList types)
-    {
-      if (types == null)
-        return;
-      foreach (string sType in TEMPLATES_ORDER)
+      foreach (XmlNode nSourceChild in eSource.ChildNodes)
       {
-        foreach (XmlNode type in types)
-        {
-          if (type.NodeType != XmlNodeType.Element || type.LocalName != sType)
-            continue;
-          bool bKnown = false;
-          foreach (XmlNode known in eTemplates.ChildNodes)
-            bKnown = bKnown || (known.NodeType == XmlNodeType.Element && ((XmlElement)known).GetAttribute("id") == ((XmlElement)type).GetAttribute("id"));
-          if (!bKnown)
-            InsertInOrder(eTemplates, eTemplates.OwnerDocument.ImportNode(type, true), TEMPLATES_ORDER);
-        }
+        if (nSourceChild.NodeType != XmlNodeType.Element)
+          continue;
+        XmlElement eTargetChild = FindChild(eTarget, (XmlElement)nSourceChild, GetKeys((XmlElement)nSourceChild));
+        if (eTargetChild == null)
+          InsertInOrder(eTarget, eTarget.OwnerDocument.ImportNode(nSourceChild, true));
+        else
+          MergeChildren(eTargetChild, (XmlElement)nSourceChild);
       }
-    }
+    }//private static void MergeChildren
 
     /// <summary>
-    /// Inserts child after the last sibling of its own name, else after the last sibling that the
-    /// schema puts before it, else first.
+    /// Adds to eParent a copy of each item that it lacks.
     /// </summary>
-    private static XmlNode InsertInOrder(XmlElement parent, XmlNode child, string[] order)
+    private static void AddMissingChildren(XmlElement eParent, XmlNodeList ndsItems)
     {
-      int iOwn = Array.IndexOf(order, child.LocalName);
-      XmlNode after = null;
-      foreach (XmlNode sibling in parent.ChildNodes)
-        if (sibling.NodeType == XmlNodeType.Element && Array.IndexOf(order, sibling.LocalName) <= iOwn)
-          after = sibling;
-      if (after == null)
-        return parent.PrependChild(child);
-      return parent.InsertAfter(child, after);
-    }
+      foreach (XmlNode nItem in ndsItems)
+        if (nItem.NodeType == XmlNodeType.Element && FindChild(eParent, (XmlElement)nItem, GetKeys((XmlElement)nItem)) == null)
+          InsertInOrder(eParent, eParent.OwnerDocument.ImportNode(nItem, true));
+    }//private static void AddMissingChildren
+
+    /// <summary>
+    /// Inserts nChild after the last sibling that SCL_ORDER puts before it or that shares its name,
+    /// else first; an element that SCL_ORDER does not name goes last.
+    /// </summary>
+    private static XmlNode InsertInOrder(XmlElement eParent, XmlNode nChild)
+    {
+      int iOwn = Array.IndexOf(SCL_ORDER, nChild.LocalName);
+      if (iOwn < 0)
+        iOwn = SCL_ORDER.Length;
+      XmlNode nAfter = null;
+      foreach (XmlNode nSibling in eParent.ChildNodes)
+        if (nSibling.NodeType == XmlNodeType.Element && Array.IndexOf(SCL_ORDER, nSibling.LocalName) <= iOwn)
+          nAfter = nSibling;
+      if (nAfter == null)
+        return eParent.PrependChild(nChild);
+      return eParent.InsertAfter(nChild, nAfter);
+    }//private static XmlNode InsertInOrder
 
     #endregion
   }
