@@ -156,8 +156,8 @@ namespace SCLFileGenerator
       foreach (XmlElement eDataSet in SelectTargetNodes(ref dSCLDocument, reportControlDic != null, "SCL", "IED", "AccessPoint", "Server", "LDevice", "LN0", "DataSet"))
       {
         XmlElement eReportControl = (XmlElement)reportControlDic[eDataSet.GetAttribute("name")];
-        if (eReportControl != null && FindChild((XmlElement)eDataSet.ParentNode, eReportControl, new string[] { "datSet" }) == null)
-          InsertInOrder((XmlElement)eDataSet.ParentNode, dSCLDocument.ImportNode(eReportControl, true));
+        if (eReportControl != null)
+          AddMissing((XmlElement)eDataSet.ParentNode, eReportControl, new string[] { "datSet" });
       }
     }//internal void SetReportControls
 
@@ -240,6 +240,18 @@ namespace SCLFileGenerator
     }//private static XmlElement FindChild
 
     /// <summary>
+    /// Adds a copy of eItem to eParent when eParent has no child like it; returns that child, or
+    /// null when the copy was added.
+    /// </summary>
+    private static XmlElement AddMissing(XmlElement eParent, XmlElement eItem, string[] arrKeys)
+    {
+      XmlElement eLike = FindChild(eParent, eItem, arrKeys);
+      if (eLike == null)
+        InsertInOrder(eParent, eParent.OwnerDocument.ImportNode(eItem, true));
+      return eLike;
+    }//private static XmlElement AddMissing
+
+    /// <summary>
     /// Adds a copy of each child of eSource that eTarget lacks, matched by element name and key
     /// attributes, and merges each child that it has the same way.
     /// </summary>
@@ -249,10 +261,8 @@ namespace SCLFileGenerator
       {
         if (nSourceChild.NodeType != XmlNodeType.Element)
           continue;
-        XmlElement eTargetChild = FindChild(eTarget, (XmlElement)nSourceChild, GetKeys((XmlElement)nSourceChild));
-        if (eTargetChild == null)
-          InsertInOrder(eTarget, eTarget.OwnerDocument.ImportNode(nSourceChild, true));
-        else
+        XmlElement eTargetChild = AddMissing(eTarget, (XmlElement)nSourceChild, GetKeys((XmlElement)nSourceChild));
+        if (eTargetChild != null)
           MergeChildren(eTargetChild, (XmlElement)nSourceChild);
       }
     }//private static void MergeChildren
@@ -263,15 +273,15 @@ namespace SCLFileGenerator
     private static void AddMissingChildren(XmlElement eParent, XmlNodeList ndsItems)
     {
       foreach (XmlNode nItem in ndsItems)
-        if (nItem.NodeType == XmlNodeType.Element && FindChild(eParent, (XmlElement)nItem, GetKeys((XmlElement)nItem)) == null)
-          InsertInOrder(eParent, eParent.OwnerDocument.ImportNode(nItem, true));
+        if (nItem.NodeType == XmlNodeType.Element)
+          AddMissing(eParent, (XmlElement)nItem, GetKeys((XmlElement)nItem));
     }//private static void AddMissingChildren
 
     /// <summary>
     /// Inserts nChild after the last sibling that SCL_ORDER puts before it or that shares its name,
     /// else first; an element that SCL_ORDER does not name goes last.
     /// </summary>
-    private static XmlNode InsertInOrder(XmlElement eParent, XmlNode nChild)
+    private static void InsertInOrder(XmlElement eParent, XmlNode nChild)
     {
       int iOwn = Array.IndexOf(SCL_ORDER, nChild.LocalName);
       if (iOwn < 0)
@@ -281,9 +291,10 @@ namespace SCLFileGenerator
         if (nSibling.NodeType == XmlNodeType.Element && Array.IndexOf(SCL_ORDER, nSibling.LocalName) <= iOwn)
           nAfter = nSibling;
       if (nAfter == null)
-        return eParent.PrependChild(nChild);
-      return eParent.InsertAfter(nChild, nAfter);
-    }//private static XmlNode InsertInOrder
+        eParent.PrependChild(nChild);
+      else
+        eParent.InsertAfter(nChild, nAfter);
+    }//private static void InsertInOrder
 
     #endregion
   }
