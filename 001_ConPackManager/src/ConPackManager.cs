@@ -263,8 +263,10 @@ namespace ConPackManager
                 }
             }
             base.Dispose( disposing );
-            // Close is called even while the form is already being disposed.
-            this.Close();
+            // Close disposes a form that has no window, so it runs only while the form is not yet
+            // disposed; a second Dispose would call Close again without end.
+            if (!this.IsDisposed)
+                this.Close();
         }
 
         private void InitializeComponent()
