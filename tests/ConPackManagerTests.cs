@@ -39,6 +39,15 @@ namespace Tests
             UsedPack("PCM600", "ref541_3_5").SetValue("Version", "1.0");
         }
 
+        // Installs one more version of a package while body runs.
+        static void WithVersion(string pack, string version, System.Action body)
+        {
+            string versions = Products + @"SA Connectivity Packages\" + pack;
+            Registry.LocalMachine.CreateSubKey(versions + @"\" + version).Close();
+            try { body(); }
+            finally { Registry.LocalMachine.OpenSubKey(versions, true).DeleteSubKey(version); }
+        }
+
         static TreeNode Pack(TreeView tree, string tool, string pack)
         {
             foreach (TreeNode t in tree.Nodes)
@@ -97,11 +106,11 @@ namespace Tests
         public void C3_SetLatestVersionsWritesNewestVersionRemoteIncluded()
         {
             ResetChoices();
-            using (new ConPackManager.ConPackManager(true)) { }
+            WithVersion("rem543_5", "10.0", () => { using (new ConPackManager.ConPackManager(true)) { } });
             foreach (string tool in new[] { "PCM600", "COM_610" })
             {
                 Assert.Equal("3.0", UsedPack(tool, "ref541_3_5").GetValue("Version"));
-                Assert.Equal("2.0", UsedPack(tool, "rem543_5").GetValue("Version"));
+                Assert.Equal("10.0", UsedPack(tool, "rem543_5").GetValue("Version"));
                 Assert.Equal("1.1", UsedPack(tool, "rex521").GetValue("Version"));
             }
         }
@@ -121,6 +130,14 @@ namespace Tests
                 Call(form, "CheckLatest", false);
                 Assert.Equal("3.0 [Remote]", Ticked(Pack(tree, "PCM600", "ref541_3_5")));
             }
+            WithVersion("rem543_5", "10.0", () =>
+            {
+                using (var form = new ConPackManager.ConPackManager())
+                {
+                    Call(form, "CheckLatest", false);
+                    Assert.Equal("10.0", Ticked(Pack((TreeView)Get(form, "treeView"), "PCM600", "rem543_5")));
+                }
+            });
         }
 
         [Fact]

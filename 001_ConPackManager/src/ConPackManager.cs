@@ -710,10 +710,9 @@ namespace ConPackManager
                                            vers.Remove(v);
                                    }
                                }
-                               // ArrayList.Sort compares the names as culture-aware strings, not
-                               // as numbers. For example, "10" sorts before "9", so "9" would be
-                               // taken as the newest.
-                               vers.Sort();
+                               // Sorted by version number, so "10.0" comes after "9.0" and the
+                               // last name is the newest.
+                               vers.Sort(new VersionComparer());
                                if (vers.Count > 0)
                                {
                                     if (!onlyUnChecked)

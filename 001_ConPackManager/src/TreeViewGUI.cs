@@ -35,6 +35,30 @@ namespace ConPackManager
 		}
 	}
 
+	/// <summary>
+	/// Orders version names by their dot-separated parts, as numbers where both parts are
+	/// numbers, so that "10.0" comes after "9.0".
+	/// </summary>
+	public class VersionComparer : IComparer
+	{
+		public int Compare(object x, object y)
+		{
+			string[] xParts = x.ToString().Split('.');
+			string[] yParts = y.ToString().Split('.');
+
+			for (int i = 0; i < xParts.Length && i < yParts.Length; i++)
+			{
+				int xNumber, yNumber;
+				int result = int.TryParse(xParts[i], out xNumber) && int.TryParse(yParts[i], out yNumber)
+					? xNumber.CompareTo(yNumber) : String.Compare(xParts[i], yParts[i]);
+
+				if (result != 0)
+					return result;
+			}
+			return xParts.Length.CompareTo(yParts.Length);
+		}
+	}
+
 	public class TreeViewGUI
 	{
 		private ArrayList	conPacks			= new ArrayList();
@@ -93,7 +117,7 @@ namespace ConPackManager
 				{
 					subKeys.AddRange(rkPack.GetSubKeyNames());
 				}
-				subKeys.Sort();
+				subKeys.Sort(new VersionComparer());
 
 				// Add remote info to the version key
 				foreach(string tmp in subKeys)
