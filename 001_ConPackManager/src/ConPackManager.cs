@@ -587,6 +587,7 @@ namespace ConPackManager
                 {
                     if (rk.SubKeyCount > 0)
                         v.AddRange(rk.GetSubKeyNames());
+                    rk.Close();
                 }
             }
             catch (Exception e)
@@ -623,6 +624,7 @@ namespace ConPackManager
                             // steps have somewhere to write.
                             rkTool.CreateSubKey("Connectivity Packages");
                             rkPacks=rkTool.OpenSubKey("Connectivity Packages",true);
+                            rkTool.Close();
                         }
                         if (rkPacks!=null && rkPacks.GetSubKeyNames()!= null)
                         {
@@ -657,9 +659,12 @@ namespace ConPackManager
                                     // does not exist.
                                     if (!availCPackVersions.Contains(tmp.GetValue("Version","0").ToString()))
                                         tmp.DeleteValue("Version",false);
+                                    tmp.Close();
                                 }
                             }
                         }
+                        if (rkPacks != null)
+                            rkPacks.Close();
                     }
                     catch (Exception e)
                     {
@@ -708,6 +713,7 @@ namespace ConPackManager
                                        RegistryKey tmpR = main.OpenSubKey(v,false);
                                        if (tmpR.GetValue("Remote","false").ToString().ToUpper().Equals("TRUE"))
                                            vers.Remove(v);
+                                       tmpR.Close();
                                    }
                                }
                                // Sorted by version number, so "10.0" comes after "9.0" and the
@@ -720,6 +726,8 @@ namespace ConPackManager
                                    else if (rkConPack.GetValue("Version")==null)
                                        rkConPack.SetValue("Version",vers[vers.Count-1]);
                                }
+                               main.Close();
+                               rkConPack.Close();
                            }
                        }
                        catch (Exception e)

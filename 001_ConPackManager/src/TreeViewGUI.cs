@@ -122,12 +122,10 @@ namespace ConPackManager
 				// Add remote info to the version key
 				foreach(string tmp in subKeys)
 				{
-					// The key is opened twice; a version whose subkey cannot be opened is left out
-					// of the result entirely.
-					if(rkPack.OpenSubKey(tmp, false) != null)
+					// A version whose subkey cannot be opened is left out of the result entirely.
+					RegistryKey rkVersion = rkPack.OpenSubKey(tmp, false);
+					if(rkVersion != null)
 					{
-						RegistryKey rkVersion = rkPack.OpenSubKey(tmp, false);
-
 						// If "Remote" value is found add it to the version
 						if(rkVersion.GetValue("Remote") != null)
 						{
@@ -137,8 +135,11 @@ namespace ConPackManager
 						{
 							subKeysWithRemote.Add(tmp);
 						}
+						rkVersion.Close();
 					}
 				}
+				if (rkPack != null)
+					rkPack.Close();
 			}
 			catch( Exception er )
 			{
@@ -190,6 +191,8 @@ namespace ConPackManager
 							
 							// Get the version name
 							nameCP = rkVer.GetValue("ProductName", pack).ToString();
+							rkVer.Close();
+							rkPack.Close();
 						}
 						catch(Exception er)
 						{
@@ -273,6 +276,7 @@ namespace ConPackManager
 							node.Checked = true;
 						}
 					}
+					rkUsedPack.Close();
 				}
 			}
 			catch(Exception er)
