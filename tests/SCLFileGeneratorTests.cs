@@ -82,6 +82,22 @@ namespace Tests
         }
 
         [Fact]
+        public void NoSourceOrShortFirstPathGivesNoMandatoryElements()
+        {
+            var generator = new SCLFileGenerator.SCLFileGenerator();
+            string[] none = null;
+            Assert.Null(generator.CreateSCLFile(ref none, "H1", "IED7", "REF545", "2.0", "").DocumentElement);
+            Assert.Null(Create(generator).DocumentElement);
+
+            string shortPath = Path.Combine(Path.GetTempPath(), "CUB1_A.xml");
+            File.Copy(Cub1, shortPath, true);
+            XmlDocument doc = Create(generator, shortPath);
+            File.Delete(shortPath);
+            Assert.Equal(1, Count(doc, "/s:SCL/s:IED[@name='IED7']/s:AccessPoint//s:LN[@prefix='CUB']"));
+            Assert.Equal(0, Count(doc, "//s:Private"));
+        }
+
+        [Fact]
         public void SourceThatFailsToLoadThrowsWithItsPath()
         {
             string missing = Path.Combine(Blocks, "MISSING_A.xml");

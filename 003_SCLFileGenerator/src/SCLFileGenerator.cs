@@ -82,17 +82,20 @@ namespace SCLFileGenerator
       string strMandatoryPath = null, strRootPath = "";
   
       arrchDelimiter = sDelimiter.ToCharArray();
-      // The mandatory file path is derived from the first source path, so it must have at least
-      // seven segments; a null array throws here before the null check below.
-      arrstrDelimitedString = aSourceFilePaths[0].Split(arrchDelimiter);
+      // The mandatory file path is derived from the first source path, and only when that path
+      // has at least seven segments; otherwise no mandatory file is loaded.
+      if (aSourceFilePaths != null && aSourceFilePaths.Length > 0)
+          arrstrDelimitedString = aSourceFilePaths[0].Split(arrchDelimiter);
 
-      if (arrstrDelimitedString.Length > 0)
+      if (arrstrDelimitedString != null && arrstrDelimitedString.Length >= 7)
+      {
           strRootPath = String.Join("\\", arrstrDelimitedString, 0, (arrstrDelimitedString.Length - 7));
 
-      // The third segment from the end picks the mandatory file variant, e.g. with
-      // "...\V2\cfg\x.scd" it yields "V2" and "SCL_MandatoryElementsV2.xml".
-      strLastToken = arrstrDelimitedString[arrstrDelimitedString.Length - 3];
-      strMandatoryPath = strRootPath+"\\FI IED Common\\Mandatory Elements\\SCL_MandatoryElements" + strLastToken + ".xml";  
+          // The third segment from the end picks the mandatory file variant, e.g. with
+          // "...\V2\cfg\x.scd" it yields "V2" and "SCL_MandatoryElementsV2.xml".
+          strLastToken = arrstrDelimitedString[arrstrDelimitedString.Length - 3];
+          strMandatoryPath = strRootPath+"\\FI IED Common\\Mandatory Elements\\SCL_MandatoryElements" + strLastToken + ".xml";  
+      }
 
       //Initializes MandatoryPath here because mandatory part may contain
       //mandatory information that must be included even when nothing
