@@ -48,11 +48,13 @@ namespace SCLFileGenerator
             {
                 m_SourceNamespaceManager = new System.Xml.XmlNamespaceManager(aDocument.NameTable);
                 nsmgr = m_SourceNamespaceManager;
+                m_sSourceNSPrefix = m_sSourceNameSpaceURI = "";
             }
             else if (shType == 2) // Target
             {
                 m_TargetNamespaceManager = new System.Xml.XmlNamespaceManager(aDocument.NameTable);
                 nsmgr = m_TargetNamespaceManager;
+                m_sTargetNSPrefix = m_sTargetNameSpaceURI = "";
             }
 
             XPathNavigator nav = aDocument.DocumentElement.CreateNavigator();

@@ -23,7 +23,7 @@ namespace SCLFileGenerator
 
     /// <summary>
     /// Inserts a deep copy of the given Private element into SCL/IED just before
-    /// Services/AccessPoint; the return value is always false whatever happens.
+    /// Services/AccessPoint; returns true once it is inserted.
     /// </summary>
     public bool AddPrivatePart(ref System.Xml.XmlDocument aTargetSCL, ref System.Xml.XmlElement ePrivatePart)
     {
@@ -57,6 +57,7 @@ namespace SCLFileGenerator
           eAccessPoint = XmlUtils.GetElement(ref eIED, ref arrNavigateNodes, ref m_TargetNamespaceManager, ref m_sTargetNSPrefix);
           //Adds the private part
           eIED.InsertBefore(aTargetSCL.ImportNode(ePrivatePart, true), eAccessPoint);
+          bSuccess = true;
         }
       }
       
