@@ -77,7 +77,7 @@ namespace SCLFileGenerator
       if (dSCLDocument == null || dSCLDocument.DocumentElement == null)
         return;
 
-      SetTargetNamespaceManager(ref dSCLDocument);
+      SetNamespaceManager(ref dSCLDocument, 2);
 
       XmlElement eHeader = (XmlElement)dSCLDocument.SelectSingleNode(TargetPath("SCL", "Header"), m_TargetNamespaceManager);
       if (eHeader != null)
@@ -165,12 +165,6 @@ namespace SCLFileGenerator
 
     #region Helpers
 
-    private void SetTargetNamespaceManager(ref XmlDocument aDocument)
-    {
-      m_sTargetNSPrefix = "";
-      SetNamespaceManager(ref aDocument, 2);
-    }//private void SetTargetNamespaceManager
-
     private string TargetPath(params string[] arrSteps)
     {
       return "/" + m_sTargetNSPrefix + String.Join("/" + m_sTargetNSPrefix, arrSteps);
@@ -184,7 +178,7 @@ namespace SCLFileGenerator
       if (!bHasItems || dSCLDocument == null || dSCLDocument.DocumentElement == null)
         return new XmlNode[0];
 
-      SetTargetNamespaceManager(ref dSCLDocument);
+      SetNamespaceManager(ref dSCLDocument, 2);
       ArrayList alNodes = new ArrayList();
       foreach (XmlNode nNode in dSCLDocument.SelectNodes(TargetPath(arrSteps), m_TargetNamespaceManager))
         alNodes.Add(nNode);
