@@ -131,6 +131,7 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI.REF
 					   
 						//wait
 						arProcess.WaitForExit();
+						arProcess.Close();
 					   
 
 
@@ -164,9 +165,10 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI.REF
 					}
 					catch(Exception ex)
 					{		
-						// On a failure the import still goes on: whatever function blocks were
-						// collected, possibly none, are saved and processed below.
+						// On a failure the import stops here, so the stored function list and the
+						// children stay as they were.
 						MessageBox.Show(Helper.GetInnerErrors(ex), resourceManager.GetString("import"), MessageBoxButtons.OK, MessageBoxIcon.Error);									
+						return;
 					}
 
 					
@@ -325,13 +327,14 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI.REF
 
 				try
 				{
-					// If this throws, importDocument stays null. The save below then fails
-					// silently and the import tool reads a file that may not exist.
+					// If this throws, the operation is canceled before anything is saved or
+					// handed to the import tool.
 					importDocument = sclFileGenerator.CreateSCLFile(ref fBlocks, "HeaderID", nso.Caption, headerID, "", commDescriptionPath);                    
 				}
 				catch(Exception ex)
 				{			
 					MessageBox.Show(resourceManager.GetString("operationWasCanceled") + "\n\n" + resourceManager.GetString("unableToCreateCID") + "\n\n" + Helper.GetInnerErrors(ex), resourceManager.GetString("import"), MessageBoxButtons.OK, MessageBoxIcon.Error);						
+					return;
 				}
 
 				try
@@ -366,7 +369,8 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI.REF
                     finally
                     {
                         // The temp folder is removed whether the import succeeds or fails. It is
-                        // not removed when no tool is found or the function list is empty.
+                        // not removed when the SCL file cannot be built, no tool is found or the
+                        // function list is empty.
                         try
                         {
                             // delete temporary folder
