@@ -679,6 +679,10 @@ namespace ConPackManager
 
         private void RegisterEventHandlers()
         {
+            // A rebuild calls this again, so the handlers are first taken off to run only once.
+            this.treeView.BeforeCheck-=new TreeViewCancelEventHandler(treeView_BeforeCheck);
+            this.treeView.MouseDown-=new MouseEventHandler(treeView_MouseDown);
+            this.treeView.AfterSelect-=new TreeViewEventHandler(treeView_AfterSelect);
             this.treeView.BeforeCheck+=new TreeViewCancelEventHandler(treeView_BeforeCheck);
             this.treeView.MouseDown+=new MouseEventHandler(treeView_MouseDown);
             this.treeView.AfterSelect+=new TreeViewEventHandler(treeView_AfterSelect);
@@ -967,8 +971,7 @@ namespace ConPackManager
                     this.initFailed=true;
                 }
             }
-            // Handlers are added again on every call, including each rebuild after a package is
-            // installed.
+            // Runs on every call, including each rebuild after a package is installed.
             RegisterEventHandlers();
         
         }
