@@ -484,8 +484,7 @@ namespace ConPackManager
         [STAThread]
         static void Main(string[] args) 
         {
-            Process [] p = new Process [Process.GetProcessesByName("ConPackManager").Length];
-            p = Process.GetProcessesByName("ConPackManager");
+            Process [] p = Process.GetProcessesByName("ConPackManager");
             if (p.Length>1) return;
             // No argument opens the full editor, "set_latest_versions" runs the silent update, and
             // any other single argument is taken as a tool key name. Two or more arguments only
@@ -801,7 +800,6 @@ namespace ConPackManager
         /// </summary>
         private void FlushGUI()
         {
-            TreeView tmp = new TreeView();
             for(int i = this.treeView.Controls.Count; i > 0; i--)
                 this.treeView.Controls.RemoveAt(i - 1);
             this.treeView.Nodes.Clear();
@@ -889,15 +887,10 @@ namespace ConPackManager
         /// </summary>
         private string GetPathFromFileName(string fileName)
         {
-            string sep = "\\";
-            char[] separator = sep.ToCharArray();
-            string[] words = null;
-            words = fileName.Split(separator);
+            string[] words = fileName.Split('\\');
             if (words.Length>1)
             {
-                string path="";
-                path=String.Join("\\",words,0,words.Length-1);
-                return path+"\\";
+                return String.Join("\\",words,0,words.Length-1)+"\\";
             }
             return null;
         }
@@ -908,10 +901,7 @@ namespace ConPackManager
         /// </summary>
         private string GetFileNameFromPath (string path)
         {
-           string sep = "\\";
-           char[] separator = sep.ToCharArray();
-           string[] words = null;
-           words = path.Split(separator);    
+           string[] words = path.Split('\\');
             if (words.Length>0)
             {
                 return  words[words.Length-1];
