@@ -143,14 +143,14 @@ namespace ConPackManager
             {
                 if (rkToolsDirKey != null)
                 {
-                    ArrayList wrongTools = new ArrayList();
+                    ArrayList allTools = new ArrayList();
                     ArrayList correctTools = new ArrayList();
                     if (rkToolsDirKey.SubKeyCount > 0)
                     {
-                        wrongTools.AddRange(rkToolsDirKey.GetSubKeyNames());
+                        allTools.AddRange(rkToolsDirKey.GetSubKeyNames());
                         // Every registry tool key is scanned, so correctTools lists all supported
                         // registered tools for the error hint even when the argument matches none.
-                        foreach(string s in wrongTools)
+                        foreach(string s in allTools)
                         {
                             if (s.Equals(toolname) && supportedTools.Contains(s))
                                 this.tools.Add(s);
@@ -161,7 +161,7 @@ namespace ConPackManager
                     if (this.tools.Count < 1)
                     {
                         string possibleT="";
-                        if (wrongTools!=null)
+                        if (allTools!=null)
                             possibleT=String.Join(", ", (string[])correctTools.ToArray(typeof(string)));
                         // The hint offers the valid tool names plus the set_latest_versions switch
                         // that Main also accepts.
