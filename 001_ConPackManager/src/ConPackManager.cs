@@ -11,6 +11,10 @@ namespace ConPackManager
     using System.Diagnostics;
     using Microsoft.Win32;
 
+    /// <summary>
+    /// Form that lets the user pick, for each tool, which installed version of each
+    /// connectivity package it uses, and writes the picks to the registry.
+    /// </summary>
     public class ConPackManager : System.Windows.Forms.Form
     {
         /// <summary>
@@ -63,10 +67,6 @@ namespace ConPackManager
         /// constructor cannot close a form that is not yet shown.
         /// </summary>
         private bool initFailed = false;
-        /// <summary>
-        /// Form that lets the user pick, for each tool, which installed version of each
-        /// connectivity package it uses, and writes the picks to the registry.
-        /// </summary>
         private Hashtable usedVersions = new Hashtable();
         private System.Windows.Forms.Panel panel1;
         private System.Windows.Forms.Splitter splitter1;
