@@ -214,7 +214,7 @@ namespace ConPackManager
 					TreeNode packNode = new TreeNode(nameCP, CreateNewTreeConPack(pack, tool));
 
 					// The tag keeps the registry key name even when the text shows ProductName.
-					packNode.Tag = (string)pack;
+					packNode.Tag = pack;
 
 					tNodePack[count] = packNode;
 
@@ -227,11 +227,9 @@ namespace ConPackManager
 		
 		private TreeNode[] CreateNewTreeConPack(string pack, string toolname)
 		{
-			ArrayList verList = new ArrayList();
-
 			int count = 0;
 
-			verList = GetVersions(pack);
+			ArrayList verList = GetVersions(pack);
 
 			TreeNode[] tNodeVer = new TreeNode[verList.Count];	// declare an array of TreeNodes to hold versions
 
@@ -291,9 +289,7 @@ namespace ConPackManager
 
 		private TreeNode CreateNewTreeVersions(string version)
 		{
-			TreeNode leafNode = new TreeNode();
-
-			return (leafNode = new TreeNode(version));
+			return new TreeNode(version);
 		}
 
 	}
