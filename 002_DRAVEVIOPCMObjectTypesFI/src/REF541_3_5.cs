@@ -339,7 +339,6 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
 					// find attribute "browsable" and set value to yes or no depending of the IEDType					
 					if(ps.Name.Length > 7 && ps.Name.ToUpper().Substring(0,8)=="REVISION")
 					{
-						string psName = ps.Name.ToUpper().Substring(8);
 						if(newPropertyValue.ToString().ToUpper() == ps.Name.ToUpper().Substring(8))
 							SetBrowsableAttribute(ps, true);
 						else
@@ -383,7 +382,7 @@ namespace DRAVEVIO.PCM.ObjectTypes.FI
 					string iedType = newNso.Dso.GetPropertyValue("IEDType").ToString();
 					newNso.Caption  = iedType + " " + resourceManager.GetString("revision") + " " + newNso.Dso.GetPropertyValue("Revision" + iedType);
 				}
-				catch{};
+				catch{}
 			}			
 		} // ObjectCreate
 
