@@ -70,22 +70,18 @@ namespace SCLFileGenerator
       XmlNodeList ndsLLN0DOIs = null, ndsLNDOIs = null, ndsLLN0DOs = null, ndsLNDOs = null, ndsStatUrgFCDAs = null, ndsDOTypesAndEnums = null;
       Hashtable reportControlDic = null;
 
-      //PPR_SCADA_PAGE_MAP SCADA#0052: Added empty SchemaLocation handling
+      //An empty SchemaLocation stays empty; any other ends in a backslash
       if (sSchemaLocation != null && sSchemaLocation != "" && sSchemaLocation[sSchemaLocation.Length - 1] != '\\')
           sSchemaLocation = sSchemaLocation + "\\";
 
-      //PPR_SCADA_PAGE_MAP SCADA#0052: MandatoryPath modification
-      char[] arrchDelimiter;
-      string sDelimiter = "\\/";
       string[] arrstrDelimitedString = null;
       string strLastToken = null;
       string strMandatoryPath = null, strRootPath = "";
   
-      arrchDelimiter = sDelimiter.ToCharArray();
       // The mandatory file path is derived from the first source path, and only when that path
       // has at least seven segments; otherwise no mandatory file is loaded.
       if (aSourceFilePaths != null && aSourceFilePaths.Length > 0)
-          arrstrDelimitedString = aSourceFilePaths[0].Split(arrchDelimiter);
+          arrstrDelimitedString = aSourceFilePaths[0].Split("\\/".ToCharArray());
 
       if (arrstrDelimitedString != null && arrstrDelimitedString.Length >= 7)
       {
