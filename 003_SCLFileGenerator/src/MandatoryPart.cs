@@ -167,8 +167,6 @@ namespace SCLFileGenerator
     {
       System.Xml.XmlNodeList ndsReportControls = null;
       System.Collections.Hashtable hshDataSetRC = new System.Collections.Hashtable();
-      System.Xml.XmlElement eDataSetRC = null;
-      System.Collections.IEnumerator enumDataSetRCs = null;
 
       if (m_dMandatoryElements != null)
       {
@@ -180,12 +178,8 @@ namespace SCLFileGenerator
 
           if (ndsReportControls != null && ndsReportControls.Count > 0)
           {
-              enumDataSetRCs = ndsReportControls.GetEnumerator();
-              enumDataSetRCs.Reset();
-
-              while (enumDataSetRCs.MoveNext())
+              foreach (System.Xml.XmlElement eDataSetRC in ndsReportControls)
               {
-                  eDataSetRC = (System.Xml.XmlElement)enumDataSetRCs.Current;
                   // Two report controls with the same datSet make Hashtable.Add throw, so each
                   // dataset may own one report control.
                   if (eDataSetRC != null)

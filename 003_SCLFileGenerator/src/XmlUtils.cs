@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Xml;
 
 namespace SCLFileGenerator
@@ -20,17 +19,13 @@ namespace SCLFileGenerator
         internal static XmlElement GetElement(ref XmlElement sourceElement, ref string[] elementsToFind, ref XmlNamespaceManager NSManager, ref string sNS)
         {
             XmlElement result = null;
-            IEnumerator enumerator = null;
-            string path = null;
             if ((sourceElement != null) && (elementsToFind != null) && (NSManager != null))
             {
-                enumerator = elementsToFind.GetEnumerator();
-                enumerator.Reset();
-                while (enumerator.MoveNext())
+                foreach (string elementToFind in elementsToFind)
                 {
                     // sNS is prefixed to each path as given, so it must include any separator the
                     // XPath needs.
-                    path = sNS + (string)enumerator.Current;
+                    string path = sNS + elementToFind;
                     // The cast assumes every path selects an element, not an attribute or text
                     // node.
                     result = (XmlElement)sourceElement.SelectSingleNode(path, NSManager);
